@@ -1,0 +1,10 @@
+using System;
+
+namespace GSN.Rules
+{
+    public interface IRule
+    {
+        string getName();
+        string getDescription();
+    }
+}
