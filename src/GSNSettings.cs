@@ -318,9 +318,10 @@ namespace GSNConf
             validate();
             XmlWriterSettings xmlWriterSettings = new XmlWriterSettings();
             xmlWriterSettings.Indent = true;
-            // Creating the writer truncates the existing file, so validation has to run first to
-            // keep a bad form from wiping it.
-            XmlWriter xw = XmlWriter.Create(GSNConfigFile,xmlWriterSettings);
+            // The document is built in memory and the file replaced only once it is whole, so a
+            // bad form or a failing write leaves the existing file as it was.
+            MemoryStream buffer = new MemoryStream();
+            XmlWriter xw = XmlWriter.Create(buffer,xmlWriterSettings);
 
             xw.WriteStartElement("GSN");
             xw.WriteStartElement("Settings");
@@ -369,6 +370,7 @@ namespace GSNConf
             xw.WriteEndElement();
             // Closing flushes the writer; the two end calls above close Settings and GSN.
             xw.Close();
+            File.WriteAllBytes(GSNConfigFile, buffer.ToArray());
         }
     }
 }
