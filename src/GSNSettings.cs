@@ -174,8 +174,7 @@ namespace GSNConf
         /// </summary>
         private Control findControl(string id, Form f)
         {
-            Control[] tmp = f.Controls.Find(id, true);
-            return tmp[0];
+            return f.Controls.Find(id, true)[0];
         }
         /// <summary>
         /// Pushes the loaded fields into the form's controls; the controls must exist with these
