@@ -55,7 +55,7 @@ namespace GSNConf
                 // missing file.
                 xdoc.Load(GSNConfigFile);
             }
-            catch (Exception) { xdoc = null; return; }
+            catch (Exception) { return; }
 
             XmlNode node = null;
 
