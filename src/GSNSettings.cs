@@ -218,7 +218,7 @@ namespace GSNConf
             // load the list view with stored rules.
             if (this.rules != null)
             {
-                ListView tmpListRules = (ListView)findControl("listRules", f);
+                ListView listRules = (ListView)findControl("listRules", f);
 
                 ListViewItem item;
                 foreach (IRule rule in this.rules)
@@ -227,7 +227,7 @@ namespace GSNConf
                     item.Text = rule.getName();
                     item.SubItems.Add(rule.getDescription());
                     item.Tag = rule;
-                    tmpListRules.Items.Add(item);
+                    listRules.Items.Add(item);
                 }
             }
         }
@@ -274,9 +274,9 @@ namespace GSNConf
                 this.smsProviderType = SMSSenderFactory.SmsProviders.Undefined;
             }
 
-            ListView tmpListRules = (ListView)findControl("listRules", f);
+            ListView listRules = (ListView)findControl("listRules", f);
             List<IRule> ruleList = new List<IRule>();
-            foreach (ListViewItem item in tmpListRules.Items)
+            foreach (ListViewItem item in listRules.Items)
             {
                 // Each list item's Tag must hold an IRule, as set in setSavedSettings.
                 ruleList.Add((IRule) item.Tag);
